@@ -207,7 +207,7 @@ namespace Android.App
         public void Dismiss() => Owner.Device.Dialogs.Remove(this);
 
         internal virtual string Describe() =>
-            "dialog: " + Title + (Message == null ? "" : "\n  " + Message) +
+            "dialog:" + (Title == null ? "" : " " + Title) + (Message == null ? "" : "\n  " + Message) +
             (Items == null ? "" : "\n  items: " + string.Join(" | ", Items)) +
             (Buttons.Count == 0 ? "" : "\n  buttons: " + string.Join(" | ", Buttons.OrderBy(b => -b.Which).Select(b => b.Text)));
 

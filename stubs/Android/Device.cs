@@ -115,12 +115,19 @@ namespace Android
         private object Top => _stack.LastOrDefault();
 
         /// <summary>
+        /// The last dialog shown over the top activity.
+        /// </summary>
+        private Dialog OpenDialog => Dialogs.LastOrDefault(d => d.Owner == Activity);
+
+        /// <summary>
         /// Makes the application, refreshes the push token on a first run, and starts the launcher
         /// activity with the extras given as NAME=VALUE.
         /// </summary>
         public string Boot(params string[] extras)
         {
             _uiThread = Thread.CurrentThread;
+            // The app blocks pool threads with sleeps, as it may on a phone's many cores.
+            ThreadPool.SetMinThreads(32, 32);
             SynchronizationContext.SetSynchronizationContext(new UiContext(this));
             var manifest = XDocument.Load(Path.Combine(Output, "Properties", "AndroidManifest.xml")).Root;
             PackageName = (string)manifest.Attribute("package");
@@ -157,7 +164,7 @@ namespace Android
         /// </summary>
         public string Run(string line)
         {
-            var words = line.Trim().Split(' ', 2);
+            var words = line.TrimStart().TrimEnd('\r', '\n').Split(' ', 2);
             var rest = words.Length > 1 ? words[1] : "";
             string said = null;
             Guard(() => said = Execute(words[0], rest));
@@ -168,7 +175,7 @@ namespace Android
         private string Execute(string command, string rest)
         {
             var args = rest.Split(' ', 2);
-            var view = Activity?.Content == null || !ResourceIds.ContainsKey("id/" + args[0]) ? null : Find(Activity.Content, ResourceIds["id/" + args[0]]);
+            var view = Activity?.Content == null || OpenDialog != null || !ResourceIds.ContainsKey("id/" + args[0]) ? null : Find(Activity.Content, ResourceIds["id/" + args[0]]);
             switch (command)
             {
                 case "tap" when view != null:
@@ -186,7 +193,7 @@ namespace Android
                 case "item" when view is AdapterView list:
                     list.Choose(int.Parse(args[1]));
                     return null;
-                case "swipe" when Find(Activity?.Content, v => v is Support.V4.View.ViewPager) is Support.V4.View.ViewPager pager:
+                case "swipe" when OpenDialog == null && Find(Activity?.Content, v => v is Support.V4.View.ViewPager) is Support.V4.View.ViewPager pager:
                     pager.SetCurrentItem(int.Parse(rest), true);
                     return null;
                 case "menu" when Activity != null:
@@ -201,9 +208,9 @@ namespace Android
                     }
                     Activity.OnOptionsItemSelected(Activity.Menu.Items.First(i => i.ItemId == ResourceIds["id/" + rest]));
                     return null;
-                case "button" when Dialogs.Count > 0 && Dialogs.Last().Press(rest):
+                case "button" when OpenDialog?.Press(rest) == true:
                     return null;
-                case "time" when Dialogs.LastOrDefault() is TimePickerDialog picker:
+                case "time" when OpenDialog is TimePickerDialog picker:
                     picker.Picker.Hour = int.Parse(args[0]);
                     picker.Picker.Minute = int.Parse(args[1]);
                     return null;
@@ -255,7 +262,7 @@ namespace Android
 
         private void Back()
         {
-            var dialog = Dialogs.LastOrDefault();
+            var dialog = OpenDialog;
             if (dialog != null)
             {
                 if (dialog.Cancelable)
@@ -565,7 +572,7 @@ namespace Android
         #region Screen
         /// <summary>
         /// The screen: the top activity's visible views with ids, or the other app on top; the
-        /// open dialog, the toasts since the last screen, the notifications and the VPN.
+        /// open dialogs, the toasts since the last screen, the notifications and the VPN.
         /// </summary>
         public string Screen()
         {
@@ -584,9 +591,9 @@ namespace Android
             {
                 screen.AppendLine(Ended ? "app ended" : "home screen");
             }
-            if (Dialogs.Count > 0)
+            foreach (var dialog in Dialogs.Where(d => d.Owner == Activity))
             {
-                screen.AppendLine(Dialogs.Last().Describe());
+                screen.AppendLine(dialog.Describe());
             }
             foreach (var toast in Toasts)
             {
