@@ -93,7 +93,11 @@ namespace Android.OS
     {
         public const string DirectoryPictures = "Pictures";
 
-        public static Java.IO.File ExternalStorageDirectory => new Java.IO.File(Device.Current.Storage);
+        /// <summary>
+        /// Without the storage permission the app finds nothing there.
+        /// </summary>
+        public static Java.IO.File ExternalStorageDirectory =>
+            new Java.IO.File(Device.Current.Granted.Contains(Manifest.Permission.ReadExternalStorage) ? Device.Current.Storage : Device.Current.Storage + "-denied");
 
         public static Java.IO.File GetExternalStoragePublicDirectory(string type) => new Java.IO.File(Path.Combine(Device.Current.Storage, type));
     }
