@@ -122,7 +122,6 @@ namespace Android.Content
         public const string ExtraTitle = "android.intent.extra.TITLE";
 
         internal readonly Dictionary<string, object> Extras = new Dictionary<string, object>();
-        internal readonly List<string> Categories = new List<string>();
 
         public Intent()
         {
@@ -163,11 +162,7 @@ namespace Android.Content
             return this;
         }
 
-        public Intent AddCategory(string category)
-        {
-            Categories.Add(category);
-            return this;
-        }
+        public Intent AddCategory(string category) => this;
 
         public Intent AddFlags(ActivityFlags flags)
         {
