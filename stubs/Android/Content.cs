@@ -148,8 +148,6 @@ namespace Android.Content
 
         public ComponentName Component { get; private set; }
 
-        public ActivityFlags Flags { get; private set; }
-
         public Intent SetData(Net.Uri data)
         {
             Data = data;
@@ -164,17 +162,9 @@ namespace Android.Content
 
         public Intent AddCategory(string category) => this;
 
-        public Intent AddFlags(ActivityFlags flags)
-        {
-            Flags |= flags;
-            return this;
-        }
+        public Intent AddFlags(ActivityFlags flags) => this;
 
-        public Intent SetFlags(ActivityFlags flags)
-        {
-            Flags = flags;
-            return this;
-        }
+        public Intent SetFlags(ActivityFlags flags) => this;
 
         public Intent PutExtra(string name, string value)
         {
@@ -360,7 +350,7 @@ namespace Android.Content.PM
         }
 
         public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags) =>
-            new PackageInfo { PackageName = packageName, VersionName = packageName == _device.PackageName ? _device.VersionName : "1.0" };
+            new PackageInfo { PackageName = packageName, VersionName = _device.VersionName };
 
         public IList<PackageInfo> GetInstalledPackages(PackageInfoFlags flags) =>
             _device.Installed.Keys.Select(name => new PackageInfo { PackageName = name }).ToList();

@@ -175,7 +175,7 @@ namespace Android
         private string Execute(string command, string rest)
         {
             var args = rest.Split(' ', 2);
-            var view = Activity?.Content == null || OpenDialog != null || !ResourceIds.ContainsKey("id/" + args[0]) ? null : Find(Activity.Content, ResourceIds["id/" + args[0]]);
+            var view = Activity?.Content == null || OpenDialog != null || !ResourceIds.ContainsKey("id/" + args[0]) ? null : Find(Activity.Content, v => v.Id == ResourceIds["id/" + args[0]]);
             switch (command)
             {
                 case "tap" when view != null:
@@ -288,8 +288,6 @@ namespace Android
 
         private static View Find(View view, Func<View, bool> match) =>
             view == null || view.Visibility != ViewStates.Visible ? null : match(view) ? view : view.Shown.Select(c => Find(c, match)).FirstOrDefault(v => v != null);
-
-        private static View Find(View view, int id) => Find(view, v => v.Id == id);
 
         private void SetChild(string path, string key, string value)
         {

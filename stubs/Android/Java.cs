@@ -49,8 +49,6 @@ namespace Java.Lang
         public static Boolean ValueOf(bool value) => value ? True : False;
 
         public bool BooleanValue() => _value;
-
-        public override string ToString() => _value ? "true" : "false";
     }
 
     public class Exception : System.Exception
