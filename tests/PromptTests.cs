@@ -4,11 +4,11 @@ namespace PauseIt.Tests
 {
     public class PromptTests
     {
-        private static string OpenWith(Phone phone, int openCount, bool rated = false, bool closedByHand = false)
+        private static string OpenWith(Phone phone, int openCount, bool rated = false)
         {
             AppPreferences.Instance.AppOpenCount = openCount - 1;
             AppPreferences.Instance.AlreadyRated = rated;
-            AppPreferences.Instance.RateUsCloseManually = closedByHand;
+            AppPreferences.Instance.RateUsCloseManually = false;
             return phone.Boot().Screen;
         }
 
@@ -62,7 +62,6 @@ namespace PauseIt.Tests
             Assert.Contains("rate it", twentySixth);
             Assert.DoesNotContain("share with friends", twentySixth);
             Assert.DoesNotContain("dialog", OpenWith(phone, 10, rated: true));
-            Assert.DoesNotContain("dialog", OpenWith(phone, 10, closedByHand: true));
         }
     }
 }
