@@ -327,6 +327,8 @@ namespace Android.Content.PM
 
     public class ActivityInfo : Java.Lang.Object
     {
+        public string PackageName { get; internal set; }
+
         public string TaskAffinity { get; internal set; }
 
         public ApplicationInfo ApplicationInfo { get; internal set; }
@@ -358,7 +360,7 @@ namespace Android.Content.PM
         public IList<ResolveInfo> QueryIntentActivities(Intent intent, PackageInfoFlags flags) =>
             _device.Installed.Keys.Select(name => new ResolveInfo
             {
-                ActivityInfo = new ActivityInfo { TaskAffinity = name, ApplicationInfo = new ApplicationInfo { PackageName = name } }
+                ActivityInfo = new ActivityInfo { PackageName = name, TaskAffinity = name, ApplicationInfo = new ApplicationInfo { PackageName = name } }
             }).ToList();
 
         public Graphics.Drawables.Drawable GetApplicationIcon(string packageName)

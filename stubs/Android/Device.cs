@@ -230,7 +230,7 @@ namespace Android
                 case "push":
                     var parts = rest.Split('|');
                     var data = parts.Length > 2 ? new Dictionary<string, string> { ["Url"] = parts[2] } : new Dictionary<string, string>();
-                    var message = new RemoteMessage(new RemoteMessage.Notification(parts[0], parts.ElementAtOrDefault(1)), data);
+                    var message = new RemoteMessage(parts[0] + parts.ElementAtOrDefault(1) == "" ? null : new RemoteMessage.Notification(parts[0], parts.ElementAtOrDefault(1)), data);
                     ((FirebaseMessagingService)MakeService("com.google.firebase.MESSAGING_EVENT")).OnMessageReceived(message);
                     return null;
                 case "db":

@@ -202,23 +202,37 @@ namespace Android.Graphics
     }
 
     /// <summary>
-    /// No decoder: a bitmap keeps its source, and a PNG's size from its header.
+    /// No decoder: a bitmap keeps its source, and a PNG's size from its header, divided by the
+    /// sample size.
     /// </summary>
     public static class BitmapFactory
     {
-        public static Bitmap DecodeFile(string pathName)
+        public class Options : Java.Lang.Object
         {
-            var bitmap = new Bitmap { Source = pathName };
+            public bool InJustDecodeBounds { get; set; }
+
+            public int InSampleSize { get; set; }
+
+            public int OutWidth { get; internal set; }
+
+            public int OutHeight { get; internal set; }
+        }
+
+        public static Bitmap DecodeFile(string pathName) => DecodeFile(pathName, new Options());
+
+        public static Bitmap DecodeFile(string pathName, Options opts)
+        {
             using (var stream = File.OpenRead(pathName))
             {
                 var header = new byte[24];
                 if (stream.Read(header, 0, 24) == 24 && header[1] == 'P' && header[2] == 'N' && header[3] == 'G')
                 {
-                    bitmap.Width = header[18] << 8 | header[19];
-                    bitmap.Height = header[22] << 8 | header[23];
+                    opts.OutWidth = header[18] << 8 | header[19];
+                    opts.OutHeight = header[22] << 8 | header[23];
                 }
             }
-            return bitmap;
+            var sample = Math.Max(1, opts.InSampleSize);
+            return opts.InJustDecodeBounds ? null : new Bitmap { Source = pathName, Width = opts.OutWidth / sample, Height = opts.OutHeight / sample };
         }
 
         public static Bitmap DecodeResource(Content.Res.Resources res, int id)
