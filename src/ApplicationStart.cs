@@ -41,6 +41,7 @@ namespace PauseIt
 
         private void AndroidEnvironmentOnUnhandledExceptionRaiser(object sender, RaiseThrowableEventArgs e)
         {
+            Console.WriteLine(e.Exception);
             e.Handled = true;
         }
 

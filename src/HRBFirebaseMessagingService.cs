@@ -17,8 +17,8 @@ namespace PauseIt
     {
         public override void OnMessageReceived(RemoteMessage message)
         {
-            // Data-only messages have no notification part, so notification is null and reading
-            // its title throws.
+            // Data-only messages have no notification part, so notification is null and the
+            // notification goes out without a title or text.
             SendNotification(message.GetNotification(), message.Data);
         }
 
@@ -28,8 +28,8 @@ namespace PauseIt
 
             var notificationBuilder = new NotificationCompat.Builder(this, ApplicationStart.Channel_Id)
                 .SetSmallIcon(Resource.Drawable.splash)
-                .SetContentTitle(notification.Title)
-                .SetContentText(notification.Body)
+                .SetContentTitle(notification?.Title)
+                .SetContentText(notification?.Body)
                 .SetAutoCancel(true)
                 .SetSound(defaultSoundUri);
 

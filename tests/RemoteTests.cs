@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -25,6 +27,12 @@ namespace PauseIt.Tests
             Assert.DoesNotContain("dialog", phone.Run("db AppVersion 1.0", "db NeedToForceUpdate true"));
             phone.Run("db NewAppUrl", "db AdPlatform Other");
             Assert.Equal("Other", FirebaseDBContext.Current.AdPlatform);
+            var output = Console.Out;
+            var log = new StringWriter();
+            Console.SetOut(log);
+            phone.Run("db NeedToForceUpdate yes", "db NeedToForceUpdate true");
+            Console.SetOut(output);
+            Assert.Contains("FormatException", log.ToString());
             Assert.DoesNotContain("dialog", phone.Run("db AppVersion 2.0"));
             Assert.Contains(UpdateDialog, phone.Boot().Screen);
             Assert.StartsWith("external: Chrome: http://play.google.com/store/apps/details?id=com.whatsoff", phone.Run("button Download"));
@@ -40,6 +48,8 @@ namespace PauseIt.Tests
             screen = phone.Run("back", "notification 1");
             Assert.StartsWith("MainPageActivity", screen);
             Assert.DoesNotContain("notification", screen);
+            Assert.Contains("notification 1 (pauseit.notification.channel):  | \n", phone.Run("push ||example.org/data"));
+            Assert.StartsWith("external: Chrome: http://example.org/data", phone.Run("notification 1"));
         }
     }
 }
