@@ -49,6 +49,7 @@ namespace PauseIt
         public AdView _googleBottomAds;
         public AdView _googleTopAds;
         private bool _dialogBoxOpen;
+        private EventHandler _needToForceChanged;
         public override int LayoutId
         {
             get { return Resource.Layout.main_page_home; }
@@ -86,7 +87,7 @@ namespace PauseIt
             }
             else
             {
-                FirebaseDBContext.Current.NeedToForceChanged += (sender, args) =>
+                FirebaseDBContext.Current.NeedToForceChanged += _needToForceChanged = (sender, args) =>
                 {
                     GiveUpdateDailog();
                 };
@@ -323,11 +324,11 @@ namespace PauseIt
                 if (AppPreferences.Instance.AppOpenCount == 3 || AppPreferences.Instance.AppOpenCount == 25 ||
                     AppPreferences.Instance.AppOpenCount == 50)
                 {
+                    // This sleep runs on a pool thread, so the screen stays usable for the five
+                    // seconds before the dialog appears.
+                    Java.Lang.Thread.Sleep(5000);
                     RunOnUiThread(() =>
                     {
-                        // This sleep runs on the UI thread, so the screen stays frozen for five
-                        // seconds before the dialog appears.
-                        Java.Lang.Thread.Sleep(5000);
                         var alert = new AlertDialog.Builder(this, Resource.Style.AlertDialogTheme);
                         alert.SetTitle("If you love our app, then share with friends.");
                         alert.SetItems(new[] { "Share Now", "Close" },
@@ -370,9 +371,9 @@ namespace PauseIt
                  if (!AppPreferences.Instance.AlreadyRated && AppPreferences.Instance.AppOpenCount >= 6
                  && !AppPreferences.Instance.RateUsCloseManually)
                  {
+                     Java.Lang.Thread.Sleep(5000);
                      RunOnUiThread(() =>
                      {
-                         Java.Lang.Thread.Sleep(5000);
                          var alert = new AlertDialog.Builder(this, Resource.Style.AlertDialogTheme);
 
                          alert.SetTitle("If you love our app, please take a moment to rate it with 5 star.");
@@ -643,6 +644,7 @@ namespace PauseIt
         {
             base.OnDestroy();
             StopAds();
+            FirebaseDBContext.Current.NeedToForceChanged -= _needToForceChanged;
         }
     }
 }

@@ -9,7 +9,8 @@ namespace PauseIt.Tests
             AppPreferences.Instance.AppOpenCount = openCount - 1;
             AppPreferences.Instance.AlreadyRated = rated;
             AppPreferences.Instance.RateUsCloseManually = false;
-            return phone.Boot().Screen;
+            Assert.DoesNotContain("dialog", phone.Boot().Screen);
+            return phone.Run("wait 5.5");
         }
 
         [Fact]
