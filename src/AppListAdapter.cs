@@ -66,5 +66,7 @@ namespace PauseIt
         public Android.Graphics.Drawables.Drawable AppIcon { get; set; }
 
         public string TaskAffinity { get; set; }
+
+        public string PackageName { get; set; }
     }
 }

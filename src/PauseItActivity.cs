@@ -91,16 +91,18 @@ namespace PauseIt
         }
 
         /// <summary>
-        /// TaskAffinity is used as the package name here; GetLaunchIntentForPackage returns null
-        /// when a package has no launcher activity, and that null is passed to StartActivity
-        /// unchecked.
+        /// GetLaunchIntentForPackage returns null when a package has no launcher activity, and
+        /// then nothing is started.
         /// </summary>
         private void LaunchApp(ApplicationItem app)
         {
             if (app != null)
             {
-                var launchIntentForPackage = PackageManager.GetLaunchIntentForPackage(app.TaskAffinity);
-                StartActivity(launchIntentForPackage);
+                var launchIntentForPackage = PackageManager.GetLaunchIntentForPackage(app.PackageName);
+                if (launchIntentForPackage != null)
+                {
+                    StartActivity(launchIntentForPackage);
+                }
             }
         }
 

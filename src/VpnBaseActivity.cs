@@ -118,8 +118,8 @@ namespace PauseIt
         }
 
         /// <summary>
-        /// _service is null until ActivateVpn ran, so restoring before any activation is a no-op.
-        /// _service is never reset, so a second call unbinds again.
+        /// _service is null until ActivateVpn ran and again once stopped, so restoring then is a
+        /// no-op.
         /// </summary>
         private void StopVpn()
         {
@@ -127,6 +127,7 @@ namespace PauseIt
             {
                 UnbindService(_connection);
                 StopService(_service);
+                _service = null;
                 Toast.MakeText(this, "App deactivating,\nThis might take a while!", ToastLength.Long).Show();
                 // This sleep runs on a pool thread and delays nothing else.
                 Task.Run(() =>
@@ -154,7 +155,7 @@ namespace PauseIt
             {
                 try
                 {
-                    var icon = PackageManager.GetApplicationIcon(packageInfo.ActivityInfo.TaskAffinity);
+                    var icon = PackageManager.GetApplicationIcon(packageInfo.ActivityInfo.PackageName);
                     if (icon != null)
                     {
                         var appName = PackageManager.GetApplicationLabel(packageInfo.ActivityInfo.ApplicationInfo);
@@ -165,6 +166,7 @@ namespace PauseIt
                                 AppIcon = icon,
                                 AppName = appName,
                                 TaskAffinity = packageInfo.ActivityInfo.TaskAffinity,
+                                PackageName = packageInfo.ActivityInfo.PackageName,
                             });
                         }
                     }

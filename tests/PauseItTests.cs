@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using Xunit;
 
@@ -43,6 +44,13 @@ namespace PauseIt.Tests
             var phone = OpenPauseIt();
             phone.Run("check stateChangeButton", "button OK");
             Assert.StartsWith("external: WhatsApp", phone.Run("item appList 2"));
+            var error = Console.Error;
+            var log = new StringWriter();
+            Console.SetError(log);
+            var screen = phone.Run("back", "uninstall com.whatsapp", "item appList 2");
+            Console.SetError(error);
+            Assert.StartsWith("PauseItActivity", screen);
+            Assert.Equal("", log.ToString());
         }
 
         [Fact]
