@@ -64,8 +64,8 @@ namespace PauseIt
         }
 
         /// <summary>
-        /// async void: exceptions inside are swallowed and the finally block always hides the
-        /// progress bar.
+        /// async void: an exception inside is told in a toast and the finally block always hides
+        /// the progress bar.
         /// </summary>
         private async void ReadImages()
         {
@@ -84,6 +84,10 @@ namespace PauseIt
                 }
                 catch (Exception)
                 {
+                    RunOnUiThread(() =>
+                    {
+                        Toast.MakeText(this, "Statuses could not be read", ToastLength.Short).Show();
+                    });
                 }
                 finally
                 {
@@ -160,7 +164,12 @@ namespace PauseIt
                 {
                     try
                     {
-                        temp.Thumbnail = BitmapFactory.DecodeFile(t);
+                        // Sampled down from full size, but no smaller than a grid cell.
+                        var options = new BitmapFactory.Options { InJustDecodeBounds = true };
+                        BitmapFactory.DecodeFile(t, options);
+                        options.InSampleSize = (int)Math.Max(1, Math.Min(options.OutWidth, options.OutHeight) / resources.GetDimension(Resource.Dimension.ImageWidthHeight));
+                        options.InJustDecodeBounds = false;
+                        temp.Thumbnail = BitmapFactory.DecodeFile(t, options);
                     }
                     catch (Exception)
                     {

@@ -50,9 +50,8 @@ namespace PauseIt
         {
             ImageView imageView = null;
 
-            // GetDimension already returns pixels, so applying Dip again scales by density a
-            // second time; on a 2.0 density screen a 50dp dimension becomes 200 px.
-            float ImageSize = TypedValue.ApplyDimension(ComplexUnitType.Dip, context.Resources.GetDimension(Resource.Dimension.ImageWidthHeight), context.Resources.DisplayMetrics);
+            // GetDimension already returns pixels for the screen's density.
+            float ImageSize = context.Resources.GetDimension(Resource.Dimension.ImageWidthHeight);
 
             // A recycled view keeps its size and scale type, so those are set only when a new
             // ImageView is made.
