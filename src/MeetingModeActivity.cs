@@ -21,6 +21,7 @@ namespace PauseIt
         private TextView _remainingTime;
         private TextView _meetingStopTime;
         private bool _meetingRunning;
+        private int _meetingCount;
         public AdView GoogleBottomAds;
         public AdView GoogleTopAds;
 
@@ -97,11 +98,13 @@ namespace PauseIt
         }
 
         /// <summary>
-        /// Counts down once a second for the duration in minutes. When the time runs out, or
-        /// StopMeeting clears the running flag, it unchecks the switch and stops the mode.
+        /// Counts down once a second for the duration in minutes. When the time runs out it
+        /// unchecks the switch and stops the mode; StopMeeting, a newer meeting or leaving the
+        /// screen ends the count first.
         /// </summary>
         private void StartTimer(int duration)
         {
+            var meeting = ++_meetingCount;
             Task.Run(() =>
             {
                 try
@@ -128,10 +131,11 @@ namespace PauseIt
                         Thread.Sleep(1000);
                         interval = interval.Subtract(TimeSpan.FromSeconds(1));
                         icount++;
-                    } while (icount <= minuts && _meetingRunning);
-                    // A manual stop has already unchecked the box, so this runs only when the
-                    // timer expires, which keeps the mode from being turned off twice.
-                    if (StateChangeButton.Checked)
+                    } while (icount <= minuts && _meetingRunning && meeting == _meetingCount);
+                    // A manual stop clears the running flag, and a newer meeting or leaving the
+                    // screen changes the count, so this runs only when the timer expires, which
+                    // keeps the mode from being turned off twice.
+                    if (StateChangeButton.Checked && _meetingRunning && meeting == _meetingCount)
                     {
                         RunOnUiThread(() =>
                         {
@@ -231,6 +235,7 @@ namespace PauseIt
         {
             base.OnDestroy();
             StopAds();
+            _meetingCount++;
         }
     }
 }
