@@ -47,8 +47,8 @@ namespace PauseIt
             _imageGridView = FindViewById<GridView>(Resource.Id.gridView);
             _progressbar = FindViewById<RelativeLayout>(Resource.Id.Progressbar);
             _progressbar.Visibility = ViewStates.Gone;
-            // Images load now only if permission is already granted; otherwise request code 100
-            // reloads them once answered.
+            // Images load now only if permission is already granted; otherwise the permission
+            // request reloads them once answered.
             TryGetAllRequiredPermission();
             if (HaveStoragePermission())
             {
@@ -231,7 +231,7 @@ namespace PauseIt
             base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
             // Reloads regardless of whether the permission was granted; without it both directory
             // reads fail and the grid stays empty.
-            if (requestCode == 100)
+            if (requestCode == RequestCode.StoragePermissionRequestCode)
             {
                 ReadImages();
             }

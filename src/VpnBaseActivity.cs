@@ -51,13 +51,13 @@ namespace PauseIt
         }
 
         /// <summary>
-        /// Request code 2 is the VPN consent request from StartVpn. A refusal unchecks the switch,
+        /// VpnRequestCode is the VPN consent request from StartVpn. A refusal unchecks the switch,
         /// and that unchecking runs RestoreInternet through the change handler.
         /// </summary>
         protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
         {
             base.OnActivityResult(requestCode, resultCode, data);
-            if (requestCode == 2)
+            if (requestCode == MainPageActivity.VpnRequestCode)
             {
                 if (resultCode == Result.Ok)
                 {
@@ -336,10 +336,10 @@ namespace PauseIt
             var intent = VpnService.Prepare(this);
             if (intent != null)
             {
-                StartActivityForResult(intent, 2);
+                StartActivityForResult(intent, MainPageActivity.VpnRequestCode);
                 return;
             }
-            OnActivityResult(2, Result.Ok, null);
+            OnActivityResult(MainPageActivity.VpnRequestCode, Result.Ok, null);
         }
 
         /// <summary>
