@@ -31,7 +31,7 @@ namespace PauseIt
             var view = convertView ?? View.Inflate(_activity, Resource.Layout.ListItemLayout, null);
             var appListViewHolder = new AppListViewHolder(view);
 
-            var iconInfo = Items[position];;
+            var iconInfo = Items[position];
 
             appListViewHolder.Label.Text = iconInfo.AppName;
             appListViewHolder.Image.SetImageDrawable(iconInfo.AppIcon);

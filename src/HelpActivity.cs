@@ -44,7 +44,7 @@ namespace PauseIt
         {
             // API 23 and below use the older overload; newer ones need an explicit mode, and
             // compact mode separates block elements with single line breaks.
-            if ((int)Android.OS.Build.VERSION.SdkInt <= 23)
+            if (Build.VERSION.SdkInt <= BuildVersionCodes.M)
             {
                 return Html.FromHtml(data);
             }

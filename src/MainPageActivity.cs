@@ -423,7 +423,7 @@ namespace PauseIt
         {
             // Tries the store app's market: scheme first and falls back to the web store page when
             // no activity handles it.
-            Android.Net.Uri uri = Android.Net.Uri.Parse("market://details?id=" + (( ContextWrapper)this).BaseContext.PackageName);
+            Android.Net.Uri uri = Android.Net.Uri.Parse("market://details?id=" + BaseContext.PackageName);
             Intent goToMarket = new Intent(Intent.ActionView, uri);
             goToMarket.AddFlags(ActivityFlags.NoHistory | ActivityFlags.NewDocument |
             ActivityFlags.MultipleTask);
@@ -434,7 +434,7 @@ namespace PauseIt
             catch (ActivityNotFoundException)
             {
                 StartActivityForResult(
-                    new Intent(Intent.ActionView, Android.Net.Uri.Parse("http://play.google.com/store/apps/details?id=" + (( ContextWrapper)this).BaseContext.PackageName)), RateUsRequestCode);
+                    new Intent(Intent.ActionView, Android.Net.Uri.Parse("http://play.google.com/store/apps/details?id=" + BaseContext.PackageName)), RateUsRequestCode);
             }
             return false;
         }
@@ -464,7 +464,7 @@ namespace PauseIt
                         if (string.IsNullOrEmpty(FirebaseDBContext.Current.NewAppUrl) || string.IsNullOrWhiteSpace(FirebaseDBContext.Current.NewAppUrl))
                         {
                             StartActivityForResult(
-                            new Intent(Intent.ActionView, Android.Net.Uri.Parse("http://play.google.com/store/apps/details?id=" + (( ContextWrapper)this).BaseContext.PackageName)), 10);
+                            new Intent(Intent.ActionView, Android.Net.Uri.Parse("http://play.google.com/store/apps/details?id=" + BaseContext.PackageName)), 10);
                         }
                         else
                         {

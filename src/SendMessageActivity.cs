@@ -73,7 +73,7 @@ namespace PauseIt
 
                 var mTelephonyManager = (TelephonyManager)GetSystemService(TelephonyService);
                 var currentCountry = mTelephonyManager.SimCountryIso;
-                if (!string.IsNullOrEmpty(currentCountry) && _countryCodeAdapter.CountryCodes.Any((CountryCode k) => k.code.ToLower() == currentCountry.ToLower()))
+                if (!string.IsNullOrEmpty(currentCountry) && _countryCodeAdapter.CountryCodes.Any(k => k.code.ToLower() == currentCountry.ToLower()))
                 {
                     // Any has already proven a match exists, so FindIndex never returns -1 here.
                     _countryCode.SetSelection(_countryCodeAdapter.CountryCodes.FindIndex(i => i.code.ToLower() == currentCountry.ToLower()));
@@ -95,8 +95,7 @@ namespace PauseIt
                     json = reader.ReadToEnd();
                 }
 
-                var allIsd = JsonHelper.JsonDeserialize<List<CountryCode>>(json);
-                return allIsd;
+                return JsonHelper.JsonDeserialize<List<CountryCode>>(json);
             }
         }
 
@@ -107,7 +106,6 @@ namespace PauseIt
         /// </summary>
         private void SendMessage_Click(object sender, EventArgs e)
         {
-            var install = PackageManager;
             var intent = new Intent(Intent.ActionView);
             try
             {
@@ -122,7 +120,7 @@ namespace PauseIt
 
                 // Resolving first avoids ActivityNotFoundException when the target package is not
                 // installed; the click then does nothing.
-                if (intent.ResolveActivity(install) != null)
+                if (intent.ResolveActivity(PackageManager) != null)
                 {
                     StartActivity(intent);
                 }
