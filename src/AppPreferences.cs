@@ -141,23 +141,23 @@ namespace PauseIt
         /// </summary>
         private void PutValue(string key, string value)
         {
-            ISharedPreferencesEditor _editor = GetSharedPreferences().Edit();
-            _editor.PutString(key, value);
-            _editor.Commit();
+            ISharedPreferencesEditor editor = GetSharedPreferences().Edit();
+            editor.PutString(key, value);
+            editor.Commit();
         }
 
         private void PutValue(string key, int value)
         {
-            ISharedPreferencesEditor _editor = GetSharedPreferences().Edit();
-            _editor.PutInt(key, value);
-            _editor.Commit();
+            ISharedPreferencesEditor editor = GetSharedPreferences().Edit();
+            editor.PutInt(key, value);
+            editor.Commit();
         }
 
         private void PutValue(string key, bool value)
         {
-            ISharedPreferencesEditor _editor = GetSharedPreferences().Edit();
-            _editor.PutBoolean(key, value);
-            _editor.Commit();
+            ISharedPreferencesEditor editor = GetSharedPreferences().Edit();
+            editor.PutBoolean(key, value);
+            editor.Commit();
         }
 
         private string GetValue(string key, string defaultValue)

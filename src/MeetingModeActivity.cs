@@ -111,7 +111,7 @@ namespace PauseIt
                 {
                     // The loop runs duration*60+1 times because of the <= test. For example, 2
                     // minutes gives 121 ticks, from 02:00 down to 00:00.
-                    var minuts = duration*60;
+                    var seconds = duration*60;
                     var interval = TimeSpan.FromMinutes(duration);
                     var icount = 0;
                     
@@ -131,7 +131,7 @@ namespace PauseIt
                         Thread.Sleep(1000);
                         interval = interval.Subtract(TimeSpan.FromSeconds(1));
                         icount++;
-                    } while (icount <= minuts && _meetingRunning && meeting == _meetingCount);
+                    } while (icount <= seconds && _meetingRunning && meeting == _meetingCount);
                     // A manual stop clears the running flag, and a newer meeting or leaving the
                     // screen changes the count, so this runs only when the timer expires, which
                     // keeps the mode from being turned off twice.

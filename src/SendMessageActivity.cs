@@ -87,10 +87,10 @@ namespace PauseIt
         /// </summary>
         private List<CountryCode> GetCountryCodes()
         {
-            using (var streamReader = Assets.Open("isd_country_code.json"))
+            using (var stream = Assets.Open("isd_country_code.json"))
             {
                 var json = string.Empty;
-                using (var reader = new StreamReader(streamReader, Encoding.UTF8))
+                using (var reader = new StreamReader(stream, Encoding.UTF8))
                 {
                     json = reader.ReadToEnd();
                 }

@@ -103,15 +103,15 @@ namespace PauseIt
         /// Collects status files from two roots, external storage and a path derived from the app's
         /// files folder; each root fails silently if absent.
         /// </summary>
-        public static List<StatusImageData> GetStatusImages(Context resources)
+        public static List<StatusImageData> GetStatusImages(Context context)
         {
             var files = new List<string>();
             {
                 try
                 {
-                    var directory2Path = Path.Combine(Android.OS.Environment.ExternalStorageDirectory.AbsolutePath,
+                    var statusPath = Path.Combine(Android.OS.Environment.ExternalStorageDirectory.AbsolutePath,
                         "WhatsApp/Media/.Statuses");
-                    files.AddRange(Directory.GetFiles(directory2Path));
+                    files.AddRange(Directory.GetFiles(statusPath));
                 }
                 catch (Exception) { }
                 try
@@ -119,46 +119,46 @@ namespace PauseIt
                     // Strips "com.whatsoff/files" from the personal folder path to reach a sibling
                     // directory; if the path lacks that text it is unchanged.
                     var userDir = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal).Replace("com.whatsoff/files", "");
-                    var directory2Path = Path.Combine(
+                    var statusPath = Path.Combine(
                         userDir,
                         "WhatsApp/Media/.Statuses");
-                    files.AddRange(Directory.GetFiles(directory2Path));
+                    files.AddRange(Directory.GetFiles(statusPath));
                 }
                 catch (Exception) { }
 
                 // Removes the marker file so it is not shown as media.
                 files.RemoveAll(i => i.Contains(".nomedia"));
             }
-            return GetThumbnails(resources.Resources, files);
+            return GetThumbnails(context.Resources, files);
         }
 
         private static List<StatusImageData> GetThumbnails(Android.Content.Res.Resources resources, List<string> files)
         {
             // Videos get a frame thumbnail with a play icon centred on it, or a stock image if no
             // frame can be taken; newest files come first.
-            var images1 = new List<StatusImageData>();
+            var images = new List<StatusImageData>();
             var videoIcon = BitmapFactory.DecodeResource(resources, Resource.Mipmap.videoicon);
-            foreach (string t in files)
+            foreach (string file in files)
             {
-                var temp = new StatusImageData()
+                var image = new StatusImageData()
                 {
-                    Path = t,
-                    FileUri = Uri.Parse(t),
-                    CreatedTime = File.GetCreationTime(t)
+                    Path = file,
+                    FileUri = Uri.Parse(file),
+                    CreatedTime = File.GetCreationTime(file)
                 };
-                if (IsVideo(t))
+                if (IsVideo(file))
                 {
-                    temp.Thumbnail = ThumbnailUtils.CreateVideoThumbnail(t, ThumbnailKind.FullScreenKind);
-                    if (temp.Thumbnail == null)
+                    image.Thumbnail = ThumbnailUtils.CreateVideoThumbnail(file, ThumbnailKind.FullScreenKind);
+                    if (image.Thumbnail == null)
                     {
-                        temp.Thumbnail = BitmapFactory.DecodeResource(resources, Resource.Drawable.video);
+                        image.Thumbnail = BitmapFactory.DecodeResource(resources, Resource.Drawable.video);
                     }
                     else
                     {
-                        temp.Thumbnail = overlayBitmapToCenter(temp.Thumbnail, videoIcon);
+                        image.Thumbnail = overlayBitmapToCenter(image.Thumbnail, videoIcon);
                     }
 
-                    temp.IsVideo = true;
+                    image.IsVideo = true;
                 }
                 else
                 {
@@ -166,19 +166,19 @@ namespace PauseIt
                     {
                         // Sampled down from full size, but no smaller than a grid cell.
                         var options = new BitmapFactory.Options { InJustDecodeBounds = true };
-                        BitmapFactory.DecodeFile(t, options);
+                        BitmapFactory.DecodeFile(file, options);
                         options.InSampleSize = (int)Math.Max(1, Math.Min(options.OutWidth, options.OutHeight) / resources.GetDimension(Resource.Dimension.ImageWidthHeight));
                         options.InJustDecodeBounds = false;
-                        temp.Thumbnail = BitmapFactory.DecodeFile(t, options);
+                        image.Thumbnail = BitmapFactory.DecodeFile(file, options);
                     }
                     catch (Exception)
                     {
                     }
                 }
 
-                images1.Add(temp);
+                images.Add(image);
             }
-            return images1.OrderByDescending(i => i.CreatedTime).ToList();
+            return images.OrderByDescending(i => i.CreatedTime).ToList();
         }
 
         /// <summary>

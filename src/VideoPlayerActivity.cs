@@ -56,9 +56,9 @@ namespace PauseIt
             {
                 // The factory runs whenever the pager builds a page, so views and handlers are
                 // made fresh per page and each closure keeps its own status.
-                _adapter.AddFragmentView((context, i, v, b) =>
+                _adapter.AddFragmentView((context, inflater, container, savedInstanceState) =>
                 {
-                    var view = i.Inflate(Resource.Layout.page_layout, v, false);
+                    var view = inflater.Inflate(Resource.Layout.page_layout, container, false);
                     var spinnerLayout = view.FindViewById<RelativeLayout>(Resource.Id.spinner_layout);
                     var videoView = view.FindViewById<CustomVideoView>(Resource.Id.video_status);
                     var imageView = view.FindViewById<ImageView>(Resource.Id.status_image_view);
@@ -71,13 +71,13 @@ namespace PauseIt
                         spinnerLayout.Visibility = ViewStates.Visible;
                         imageView.Visibility = ViewStates.Gone;
                         var playButton = view.FindViewById<ImageView>(Resource.Id.playButton);
-                        var mc = new MediaController(context);
-                        mc.SetAnchorView(videoView);
+                        var mediaController = new MediaController(context);
+                        mediaController.SetAnchorView(videoView);
 
 
                         // The path is set here but playback only begins from the play button.
                         videoView.SetVideoPath(status.Path);
-                        videoView.SetMediaController(mc);
+                        videoView.SetMediaController(mediaController);
                         playButton.Click += (e, s) =>
                         {
                             videoView.Start();
@@ -118,15 +118,15 @@ namespace PauseIt
                         .SetStream(status.FileUri)
                         .StartChooser();
                     };
-                    var saveTextView = view.FindViewById<ImageView>(Resource.Id.downlodButton);
-                    saveTextView.Click += (e, s) =>
+                    var saveButton = view.FindViewById<ImageView>(Resource.Id.downlodButton);
+                    saveButton.Click += (e, s) =>
                     {
 
 
                         // Copies go into a "Pause It" folder under public Pictures, for videos as
                         // well as images.
-                        var f = Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryPictures).Path;
-                        var directory = System.IO.Path.Combine(f, "Pause It");
+                        var picturesPath = Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryPictures).Path;
+                        var directory = System.IO.Path.Combine(picturesPath, "Pause It");
                         if (!System.IO.Directory.Exists(directory))
                         {
                             System.IO.Directory.CreateDirectory(directory);
